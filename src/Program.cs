@@ -140,3 +140,8 @@ internal sealed class MagnifierHost:ScopeSurface
     /// </summary>
     protected override void Dispose(bool disposing){if(magnifier!=0){ScopeNative.DestroyWindow(magnifier);magnifier=0;}base.Dispose(disposing);if(initialized){initialized=false;ScopeNative.MagUninitialize();}}
 }
+internal static class Program
+{
+    [STAThread]
+    static void Main(){Application.EnableVisualStyles();Application.SetCompatibleTextRenderingDefault(false);Application.Run(new MainWindow());}
+}

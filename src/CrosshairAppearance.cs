@@ -1,0 +1,4 @@
+namespace Cs2Telemetry.Domain;
+
+/// <summary>How the overlay's crosshair is drawn.</summary>
+internal struct CrosshairAppearance { }
