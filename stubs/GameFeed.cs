@@ -8,13 +8,23 @@ namespace Cs2Telemetry;
 
 internal static class GameFeed
 {
+    static Process? game;
+    static long searchedAt;
+
+    /// <summary>
+    /// The process list is searched at most once a second, not on every read.
+    /// </summary>
     public static Frame? Read()
     {
-        foreach (var process in Process.GetProcessesByName("cs2"))
-            using (process)
-                if (process.MainWindowHandle != 0)
-                    return new(process.MainWindowHandle, (ulong)process.Id, Environment.GetEnvironmentVariable("CS2_WEAPON") ?? "weapon_ak47",
-                        true, !Native.IsIconic(process.MainWindowHandle), Stopwatch.GetTimestamp());
-        return null;
+        if (game is { HasExited: true }) { game.Dispose(); game = null; }
+        if (game is null && Stopwatch.GetElapsedTime(searchedAt).TotalSeconds >= 1)
+        {
+            searchedAt = Stopwatch.GetTimestamp();
+            game = Process.GetProcessesByName("cs2").FirstOrDefault(process => process.MainWindowHandle != 0);
+        }
+        if (game is null) return null;
+        var window = game.MainWindowHandle;
+        return new(window, (ulong)game.Id, Environment.GetEnvironmentVariable("CS2_WEAPON") ?? "weapon_ak47",
+            true, !Native.IsIconic(window), Stopwatch.GetTimestamp());
     }
 }
