@@ -21,7 +21,6 @@ public class WindowTests
         Assert.False(boxes["ShowTeammates"].Checked);
         var preview=All(window).OfType<PlayerPreview>().Single();
         boxes["Names"].Checked=false;
-        boxes["Radii"].Checked=false;
         All(window).OfType<NumericUpDown>().Single().Value=0.5m;
         Assert.False(preview.Names);
         Assert.True(preview.Health);
