@@ -1,5 +1,4 @@
 using System.Text.Json;
-using Google.Apis.Auth.OAuth2;
 using Google.Apis.Auth.OAuth2.Flows;
 
 namespace Cs2Telemetry;
@@ -18,12 +17,6 @@ internal static class GoogleConfig
         using var json = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "google-client.json")));
         return json.RootElement.GetProperty("installed").GetProperty(name).GetString() ?? "";
     }
-}
-
-/// <summary>The loopback code receiver of the installed-app flow.</summary>
-internal static class GoogleLoopbackReceiver
-{
-    public static ICodeReceiver Create() => new LocalServerCodeReceiver();
 }
 
 /// <summary>Takes the endpoints from Google's discovery document.</summary>
