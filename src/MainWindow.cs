@@ -68,7 +68,7 @@ internal sealed class MainWindow : Form
         input??=new ScopeMouseInput();
         bool eligible=ScopeCycle.CanUseFrame(frame)&&ScopeWeapons.UsesCustomScope(frame.Weapon);
         input.SetContext(eligible,frame.Window,frame.Identity,frame.SampledAt);
-        zoom.Update(eligible,Native.ClientBounds(frame.Window),false,(ScopeNative.GetAsyncKeyState(0x1B)&0x8000)!=0,input.TakePresses(frame.Identity));
+        zoom.Update(eligible,Native.ClientBounds(frame.Window),false,(ScopeNative.GetAsyncKeyState((int)Keys.Escape)&0x8000)!=0,input.TakePresses(frame.Identity));
     }
     protected override void OnFormClosed(FormClosedEventArgs e)
     {scopeLoop.Dispose();input?.Dispose();zoom.Dispose();base.OnFormClosed(e);}

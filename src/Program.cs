@@ -11,7 +11,7 @@ public bool Button(bool isDown,bool eligible,ulong context,bool injected=false){
 /// </summary>
 public int TakePresses(ulong context){int presses=context==pendingContext?pending:0;ClearPending();return presses;}
 public void ClearPending(){pending=0;pendingContext=0;}}
-internal sealed class ScopeMouseInput:IDisposable{internal const int ZoomVirtualKey=6;
+internal sealed class ScopeMouseInput:IDisposable{internal const int ZoomVirtualKey=(int)Keys.XButton2;
     delegate nint HookProc(int code,nint message,nint data);
     readonly HookProc callback;readonly ScopeButtonRouter router;readonly FirePressLatch fire;
     nint hook,target;ulong context;long sampledAt;bool enabled,fireEnabled;
@@ -24,7 +24,7 @@ internal sealed class ScopeMouseInput:IDisposable{internal const int ZoomVirtual
     /// Seeding from the current key state means a button already held when the hook starts is not
     /// treated as a fresh press. The delegate is kept in a field so it outlives the native hook.
     /// </summary>
-    public ScopeMouseInput(){router=new((ScopeNative.GetAsyncKeyState(ZoomVirtualKey)&0x8000)!=0);fire=new((ScopeNative.GetAsyncKeyState(1)&0x8000)!=0);callback=OnMouse;hook=SetWindowsHookEx(14,callback,GetModuleHandle(null),0);if(hook==0)throw new System.ComponentModel.Win32Exception(System.Runtime.InteropServices.Marshal.GetLastWin32Error(),"Mouse input tracking could not start.");}
+    public ScopeMouseInput(){router=new((ScopeNative.GetAsyncKeyState(ZoomVirtualKey)&0x8000)!=0);fire=new((ScopeNative.GetAsyncKeyState((int)Keys.LButton)&0x8000)!=0);callback=OnMouse;hook=SetWindowsHookEx(14,callback,GetModuleHandle(null),0);if(hook==0)throw new System.ComponentModel.Win32Exception(System.Runtime.InteropServices.Marshal.GetLastWin32Error(),"Mouse input tracking could not start.");}
     /// <summary>
     /// Losing eligibility, or any change of window or identity, drops presses counted for the old
     /// context.
