@@ -68,8 +68,8 @@ internal sealed class ScopeCycle{
         if(bounds.Width<1||bounds.Height<1||!float.IsFinite(factor)||factor<1)throw new ArgumentOutOfRangeException(nameof(factor));
         // Ceiling keeps the source from shrinking below bounds/factor. For example, 1920x1080 at
         // 2.5 gives 768x432 at offset (576, 324).
-        int width=Math.Max(1,(int)Math.Ceiling((double)(bounds.Width/factor)));
-        int height=Math.Max(1,(int)Math.Ceiling((double)(bounds.Height/factor)));
+        int width=Math.Max(1,(int)Math.Ceiling(bounds.Width/factor));
+        int height=Math.Max(1,(int)Math.Ceiling(bounds.Height/factor));
         return new System.Drawing.Rectangle(bounds.X+(bounds.Width-width)/2,bounds.Y+(bounds.Height-height)/2,width,height);
     }
 }
