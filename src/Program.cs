@@ -80,10 +80,10 @@ internal sealed class ScopeZoom:IDisposable{
     public float Factor=>cycle.Factor;
     public void RaiseMarkers(nint markers){if(!Active||mask is null)return;ScopeNative.SetWindowPos(markers,-1,0,0,0,0,0x0010|0x0001|0x0002);ScopeNative.SetWindowPos(mask.Handle,-1,0,0,0,0,0x0010|0x0001|0x0002);}
     ScopeMask? mask;
-    public void Update(bool eligible,System.Drawing.Rectangle bounds,bool rightDown,bool escapeDown,int routedPresses=-1){
+    public void Update(bool eligible,System.Drawing.Rectangle bounds,bool zoomDown,bool escapeDown,int routedPresses=-1){
         // A negative count means polling the button directly. Otherwise an unpressed update arms
         // the cycle, then each routed press is replayed as a down and up edge.
-        if(routedPresses<0)cycle.Update(eligible,rightDown,escapeDown);
+        if(routedPresses<0)cycle.Update(eligible,zoomDown,escapeDown);
         else{cycle.Update(eligible,false,escapeDown);if(eligible&&!escapeDown)for(int i=0;i<routedPresses;i++){cycle.Update(true,true,false);cycle.Update(true,false,false);}}
         if(!Active){Hide();return;}
         host??=new MagnifierHost();mask??=new ScopeMask();host.UpdateView(bounds,cycle.Factor,mask.Handle);
